@@ -1,6 +1,9 @@
 using log4net;
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -40,6 +43,20 @@ namespace VELTATIA.DRALEVO.Viewer.Service.Base
         {
             try
             {
+                // A program's own types live in its .exe, so both kinds of assembly are read.
+                foreach (var file in Directory.GetFiles(_basePath, "*.dll").Concat(Directory.GetFiles(_basePath, "*.exe")))
+                {
+                    foreach (var type in Assembly.LoadFrom(file).GetTypes())
+                    {
+                        if (type.IsDefined(typeof(DataContractAttribute), false))
+                        {
+                            // Registered under the same name and namespace that TryResolveType writes.
+                            _dictionary.Add(type.Name);
+                            _dictionary.Add(type.Namespace);
+                            _mapType[$"{type.Namespace}.{type.Name}"] = type;
+                        }
+                    }
+                }
             }
             catch (Exception ex)
             {
