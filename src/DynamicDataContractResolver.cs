@@ -61,7 +61,7 @@ namespace VELTATIA.DRALEVO.Viewer.Service.Base
             catch (Exception ex)
             {
                 // The error is logged and not rethrown, so the shared instance is still created.
-                _log.Error($"There is an error during loading types marked DataContract.", ex);
+                _log.Error("There is an error during loading types marked DataContract.", ex);
             }
         }
 
